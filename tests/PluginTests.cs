@@ -29,7 +29,7 @@ namespace CrudeChemistry.Tests
         static object Call(object target,string method,params object[] args){return target.GetType().GetMethod(method,BindingFlags.Instance|BindingFlags.NonPublic).Invoke(target,args);}
         static void Near(Vector3 expected,Vector3 actual){Assert.Equal(expected.x,actual.x,3);Assert.Equal(expected.y,actual.y,3);Assert.Equal(expected.z,actual.z,3);}
 
-        // Job 1: load.
+        // Load.
         [Fact]
         public void FreshConfigIsWrittenWithEveryDefaultAndStartIsLogged()
         {
@@ -44,7 +44,7 @@ namespace CrudeChemistry.Tests
             Assert.All(BombSpec.All,s=>Assert.Equal(50,Shared(db,s.Id).m_maxStackSize));
         }
 
-        // Job 2: registration in the main menu's ObjectDB, as BombSpec and the defaults say, the game's own prefabs unchanged.
+        // Registration in the main menu's ObjectDB, as BombSpec and the defaults say, the game's own prefabs unchanged.
         [Fact]
         public void BombsRecipesAndEffectAreRegisteredAsBombSpecSays()
         {
@@ -72,7 +72,7 @@ namespace CrudeChemistry.Tests
             var attack=Shared(db,"CC_FrostFlask").m_attack;Assert.Equal((9f,22f,-12f,0f),(Projectile(db,"CC_FrostFlask").m_gravity,attack.m_projectileVel,attack.m_launchAngle,attack.m_projectileAccuracy));
         }
 
-        // Job 3: the world's ObjectDB, also when it copies a database that never woke, as a prefab's.
+        // The world's ObjectDB, also when it copies a database that never woke, as a prefab's.
         [Fact]
         public void WorldDatabaseHoldsEachPartOnceAndFindsItByNameHash()
         {
@@ -84,7 +84,7 @@ namespace CrudeChemistry.Tests
             }
         }
 
-        // Job 4: refusal.
+        // Refusal.
         [Theory, InlineData("BlobVial"), InlineData("IronScrap")]
         public void GameLackingWhatTheModNeedsEndsWithNothingRegisteredAndNoRetry(string missing)
         {
@@ -96,7 +96,7 @@ namespace CrudeChemistry.Tests
             Assert.Single(log.ToString().Split('\n'),l=>l.StartsWith("[Error  :Crude Chemistry] Registration failed; no new recipes will be exposed:")&&l.Contains(missing));
         }
 
-        // Job 5: network prefabs, in a ZNetScene that wakes after the game's start, as when a world loads.
+        // Network prefabs, in a ZNetScene that wakes after the game's start, as when a world loads.
         [Fact]
         public void NetworkSceneFindsEveryPrefabAndProjectilesGetNativeEffects()
         {
@@ -119,7 +119,7 @@ namespace CrudeChemistry.Tests
             Assert.Contains("Network prefab collision: CC_FrostFlask",log.ToString());Assert.Same(native,ZNetScene.instance.GetPrefab("CC_FrostFlask"));
         }
 
-        // Job 6: self-hit.
+        // Self-hit.
         [Fact]
         public void ModBlastHitsItsThrowerUnlessHeDodgesAndNativeBlastSparesHim()
         {
@@ -129,7 +129,7 @@ namespace CrudeChemistry.Tests
             player.m_dodgeInvincible=true;Assert.False(Hits("CC_RotBomb_Explosion"));
         }
 
-        // Job 7: the "Selected:" message.
+        // The "Selected:" message.
         [Fact]
         public void LocalPlayerEquippingABombIsToldOnce()
         {
@@ -140,7 +140,7 @@ namespace CrudeChemistry.Tests
             Assert.Null(MessageHud.m_lastMessage);
         }
 
-        // Job 8: icons.
+        // Icons.
         [Fact]
         public void IconsCarryLetteredBadgesOrTheShippedPng()
         {
@@ -156,7 +156,7 @@ namespace CrudeChemistry.Tests
             Assert.All(BombSpec.All,s=>{Assert.Same(Shared(db,"BombOoze").m_icons[0],Shared(db,s.Id).m_icons[0]);Assert.DoesNotContain(Item(db,s.Id).GetComponentsInChildren<Transform>(true),t=>t.name.EndsWith("_Artwork"));});
         }
 
-        // Job 9: artwork.
+        // Artwork.
         [Fact]
         public void ArtworkReplacesThePlaceholderAndStandsUprightOnAStand()
         {
