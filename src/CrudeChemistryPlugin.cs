@@ -88,9 +88,9 @@ namespace CrudeChemistry
             if(!spec.Cloud)foreach(var r in eg.GetComponentsInChildren<Renderer>(true))r.enabled=false;
             if(!spec.Cloud)foreach(var ps in eg.GetComponentsInChildren<ParticleSystem>(true)){var em=ps.emission;em.enabled=false;}
             var recipe=ScriptableObject.CreateInstance<Recipe>();recipe.name="Recipe_"+spec.Id;recipe.m_item=ci;recipe.m_amount=1;recipe.m_enabled=craftable.Value;recipe.m_minStationLevel=1;
-            var station=db.m_recipes.FirstOrDefault(r=>r&&r.m_item==originalItem&&r.m_craftingStation);
-            if(!station)throw new InvalidOperationException("Missing native ooze bomb crafting station.");
-            recipe.m_craftingStation=station.m_craftingStation;
+            var nativeRecipe=db.m_recipes.FirstOrDefault(r=>r&&r.m_item==originalItem&&r.m_craftingStation);
+            if(!nativeRecipe)throw new InvalidOperationException("Missing native ooze bomb crafting station.");
+            recipe.m_craftingStation=nativeRecipe.m_craftingStation;
             recipe.m_resources=spec.Ingredients.Select(x=>new Piece.Requirement{m_resItem=Item(db,x.Key),m_amount=x.Value,m_amountPerLevel=0,m_recover=false}).ToArray();
             recipes.Add(recipe);
         }
